@@ -1,0 +1,14 @@
+using Thrift.Protocol;
+
+namespace Thrift
+{
+
+    public interface TProcessor
+    {
+        /// <summary>
+        /// Reads a request from iprot and writes any response to oprot.
+        /// </summary>
+        bool Process(TProtocol iprot, TProtocol oprot);
+    }
+
+}
