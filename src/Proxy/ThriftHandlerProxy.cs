@@ -190,9 +190,9 @@ namespace Thrift.Proxy
                         _behaviour.inputMessage = msg;
 
                         // Wait releases messageLock so Serve can run; the loop handles spurious
-                        // wakeups and a null result... a handler returning null keeps the caller
-                        // waiting until stop is set.
-                        while (_behaviour.outputMessage == null && !_behaviour.stop)
+                        // wakeups and ends once Serve has taken the call, whatever the handler
+                        // returned, null included.
+                        while (_behaviour.inputMessage != null && !_behaviour.stop)
                             Monitor.Wait(_behaviour.messageLock);
 
                         // Stop means the behaviour was destroyed before answering.

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Collections.Generic;
 
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 using Thrift.Transport;
 using Thrift.Protocol;

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Diagnostics;
 
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 using Thrift.Transport;
 using Thrift.Server;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 using Thrift;
 using Thrift.Unity;

@@ -1,0 +1,12 @@
+namespace Thrift.Protocol
+{
+    public struct TStruct
+    {
+        public TStruct(string name) : this()
+        {
+            Name = name;
+        }
+
+        public string Name { get; set; }
+    }
+}
