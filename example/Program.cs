@@ -69,7 +69,7 @@ namespace Example
 				Debug.Log("Central hub valid: " + UnityThriftClient.ValidateCentralHub());
 				MulticastClient<ConnectionConfigRequest.Client, Callback> client =
 					UnityThriftMulticast.GetClient<ConnectionConfigRequest.Client, Callback>();
-				Debug.Log("Joined the hub; the callback handler " + client.Handler.GetType().Name + " serves at the address logged above");
+				Debug.Log("Joined the hub: " + client.Handler.GetType().Name + " serves the hub's calls at the address of its 'Start Listening' line");
 			}
 
 			// The main thread must not sleep: calls are refused while it is not running.

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Thrift.Configuration;
 using Thrift.Extension;
 using Thrift.Transport;
@@ -37,6 +38,10 @@ namespace Thrift.Unity.Tests
                 Assert.Equal("main/TYPE", result.Address);
                 Assert.Equal(ServerPriority.High, result.ServerPriority);
                 Assert.Equal(7, result.ServerTimeout);
+                // A null answer returns too, as null.
+                Task<bool> answeredNull = Task.Run(() => client.TryGetMulticastConnectionConfig("main", null, true, 7, new List<string>(), null, out result));
+                Assert.True(answeredNull.Wait(5000) && answeredNull.Result);
+                Assert.Null(result);
             }
         }
 

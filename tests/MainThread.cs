@@ -122,7 +122,7 @@ namespace Thrift.Unity.Tests
         public override ConnectionConfig GetMulticastConnectionConfig(string mainConnectionAddress, string typeName, bool isClient, int processId, List<string> funcList, string customizedAddress)
         {
             CalledOn = Thread.CurrentThread;
-            return new ConnectionConfig(mainConnectionAddress + "/" + typeName, TransportType.Socket, ProtocolType.JSON, ServerType.Threaded, ServerPriority.High, processId, funcList.Count);
+            return typeName == null ? null : new ConnectionConfig(mainConnectionAddress + "/" + typeName, TransportType.Socket, ProtocolType.JSON, ServerType.Threaded, ServerPriority.High, processId, funcList.Count);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Thrift.Unity.Tests
         {
             public ConnectionConfig GetMulticastConnectionConfig(string mainConnectionAddress, string typeName, bool isClient, int processId, List<string> funcList, string customizedAddress)
             {
-                return typeName == null ? null : new ConnectionConfig(typeName, TransportType.NamedPipe, ProtocolType.Binary, ServerType.Simple, ServerPriority.Normal, 1, 1);
+                return new ConnectionConfig(typeName, TransportType.NamedPipe, ProtocolType.Binary, ServerType.Simple, ServerPriority.Normal, 1, 1);
             }
 
             public void validate_ping()
@@ -129,8 +129,6 @@ namespace Thrift.Unity.Tests
             ConnectionConfig answer;
             Assert.True(client.TryGetMulticastConnectionConfig("main", "TYPE", false, 1, new List<string>(), null, out answer));
             Assert.Equal("TYPE", answer.Address);
-            Assert.True(client.TryGetMulticastConnectionConfig("main", null, false, 1, null, null, out answer));
-            Assert.Null(answer);
 
             server.Stop();
             Assert.True(serving.Join(3000));

@@ -72,6 +72,17 @@ namespace Thrift.Protocol
             kind = (char)outer.Pop();
         }
 
+        /// <summary>
+        /// Each message starts at the top level, even after one that failed halfway.
+        /// </summary>
+        private void Reset()
+        {
+            outer.Clear();
+            kind = '\0';
+            count = 0;
+            hasPeeked = false;
+        }
+
         private static TProtocolException Invalid(string message)
         {
             return new TProtocolException(TProtocolException.INVALID_DATA, message);
@@ -131,6 +142,7 @@ namespace Thrift.Protocol
 
         public override void WriteMessageBegin(TMessage message)
         {
+            Reset();
             WriteJSONStart('[');
             WriteJSONInteger(1);
             WriteJSONString(message.Name ?? "");
@@ -374,6 +386,7 @@ namespace Thrift.Protocol
 
         public override TMessage ReadMessageBegin()
         {
+            Reset();
             ReadJSONStart('[');
             if (ReadJSONInteger() != 1)
                 throw new TProtocolException(TProtocolException.BAD_VERSION, "Message contained bad version.");

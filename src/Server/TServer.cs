@@ -111,7 +111,7 @@ namespace Thrift.Server
             }
             finally
             {
-                if (serverEventHandler != null)
+                if (serverEventHandler != null && context != null)
                     serverEventHandler.deleteContext(context, input, output);
                 lock (connections)
                     connections.Remove(client);
