@@ -70,7 +70,9 @@ namespace Thrift.Unity.Tests
         public void Dispose()
         {
             quit = true;
-            Thread.Join();
+            // A main thread stuck in a call must not keep the test run alive.
+            if (!Thread.Join(10000))
+                Thread.Abort();
         }
 
         /// <summary>

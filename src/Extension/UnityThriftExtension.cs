@@ -57,7 +57,7 @@ namespace Thrift.Extension
 		/// <summary>
 		/// The host of a host:port address.
 		/// </summary>
-		public static string GetHost(string address)
+		internal static string GetHost(string address)
 		{
 			return address.Substring(0, address.LastIndexOf(':'));
 		}

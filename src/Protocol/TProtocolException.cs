@@ -2,7 +2,6 @@ namespace Thrift.Protocol
 {
     public class TProtocolException : TException
     {
-        public const int UNKNOWN = 0;
         public const int INVALID_DATA = 1;
         public const int NEGATIVE_SIZE = 2;
         public const int BAD_VERSION = 4;

@@ -35,18 +35,22 @@ namespace Thrift.Transport
                 s.Close();
         }
 
+        private Stream OpenStream()
+        {
+            Stream s = stream;
+            if (s == null)
+                throw new TTransportException(TTransportException.ExceptionType.NotOpen, "Transport not open");
+            return s;
+        }
+
         public override bool Peek(int millisecondsTimeout)
         {
             if (readPos < readLen)
                 return true;
-            Stream s = stream;
-            if (s == null)
-                throw new TTransportException(TTransportException.ExceptionType.NotOpen, "Transport not open");
-            if (pendingRead == null)
-                pendingRead = s.ReadAsync(readBuffer, 0, readBuffer.Length);
+            Task<int> read = pendingRead ?? (pendingRead = OpenStream().ReadAsync(readBuffer, 0, readBuffer.Length));
             try
             {
-                return pendingRead.Wait(millisecondsTimeout);
+                return read.Wait(millisecondsTimeout);
             }
             catch (AggregateException)
             {
@@ -63,9 +67,7 @@ namespace Thrift.Transport
         {
             if (readPos == readLen)
             {
-                Stream s = stream;
-                if (s == null)
-                    throw new TTransportException(TTransportException.ExceptionType.NotOpen, "Transport not open");
+                Stream s = OpenStream();
                 Task<int> read = pendingRead;
                 pendingRead = null;
                 readPos = readLen = 0;
@@ -91,9 +93,7 @@ namespace Thrift.Transport
 
         public override void Flush()
         {
-            Stream s = stream;
-            if (s == null)
-                throw new TTransportException(TTransportException.ExceptionType.NotOpen, "Transport not open");
+            Stream s = OpenStream();
             try
             {
                 s.Write(writeBuffer.GetBuffer(), 0, (int)writeBuffer.Length);

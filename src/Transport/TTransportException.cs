@@ -7,7 +7,6 @@ namespace Thrift.Transport
             Unknown,
             NotOpen,
             AlreadyOpen,
-            TimedOut,
             EndOfFile,
             Interrupted
         }
