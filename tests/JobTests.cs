@@ -46,6 +46,24 @@ namespace Thrift.Unity.Tests
         }
 
         [Fact]
+        public void OverSocketsAServiceIsFoundAtTheAddressItsNameGives()
+        {
+            MainThread.Configure(3000, 10000, "127.0.0.1:47000");
+            CentralConnectionConfig.config.TransportType = TransportType.Socket;
+            using (MainThread main = new MainThread())
+            {
+                main.Do(() => UnityThriftServer.Get<EchoHandler>());
+                ConnectionConfigRequest.Client client = main.Do(() => UnityThriftClient.Get<ConnectionConfigRequest.Client>());
+                Assert.True(main.Do(() => UnityThriftClient.Validate<ConnectionConfigRequest.Client>()));
+                main.Do(() => { });
+
+                ConnectionConfig result;
+                Assert.True(client.TryGetMulticastConnectionConfig("main", "TYPE", true, 7, new List<string>(), null, out result));
+                Assert.Equal("main/TYPE", result.Address);
+            }
+        }
+
+        [Fact]
         public void OnewayCallsWaitForTheNextFrameInQueuesPerFunction()
         {
             MainThread.Configure(3000, 10000);

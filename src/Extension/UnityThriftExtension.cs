@@ -62,7 +62,7 @@ namespace Thrift.Extension
 			return address.Substring(0, address.LastIndexOf(':'));
 		}
 
-		private static int GetPort(string address)
+		internal static int GetPort(string address)
 		{
 			return int.Parse(address.Substring(address.LastIndexOf(':') + 1));
 		}

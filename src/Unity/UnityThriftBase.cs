@@ -58,11 +58,20 @@ namespace Thrift.Unity
 		}
 
 		/// <summary>
-		/// The service's name, so that a client finds its server with no setting.
+		/// The service's name, so that a client finds its server with no setting. Over sockets it is
+		/// the hub's host, and the hub's port plus 1 plus a hash of the name modulo 1000.
 		/// </summary>
 		public static string GetAddress(Type t)
 		{
-			return GetTypeUpperName(t);
+			string name = GetTypeUpperName(t);
+			if(GetTransportType(t) != TransportType.Socket)
+				return name;
+			// The same in every process and run, unlike string.GetHashCode.
+			int hash = 0;
+			foreach(char c in name)
+				hash = (hash * 31 + c) % 1000;
+			string hub = CentralConnectionConfig.config.Address;
+			return UnityThriftExtension.GetHost(hub) + ":" + (UnityThriftExtension.GetPort(hub) + 1 + hash);
 		}
 
 		public static ServerPriority GetPriority(Type t)
