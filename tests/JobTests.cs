@@ -55,7 +55,9 @@ namespace Thrift.Unity.Tests
                 main.Do(() => UnityThriftServer.Get<EchoHandler>());
                 ConnectionConfigRequest.Client client = main.Do(() => UnityThriftClient.Get<ConnectionConfigRequest.Client>());
                 Assert.True(main.Do(() => UnityThriftClient.Validate<ConnectionConfigRequest.Client>()));
-                main.Do(() => { });
+                // The first heartbeat fetches the function list, and must end before the call.
+                Assert.True(MainThread.Eventually(() => main.Do(() =>
+                    UnityThriftClient.ValidateFunction<ConnectionConfigRequest.Client>("TryGetMulticastConnectionConfig"))));
 
                 ConnectionConfig result;
                 Assert.True(client.TryGetMulticastConnectionConfig("main", "TYPE", true, 7, new List<string>(), null, out result));
