@@ -69,10 +69,15 @@ namespace Example
 				Debug.Log("Central hub valid: " + UnityThriftClient.ValidateCentralHub());
 				MulticastClient<ConnectionConfigRequest.Client, Callback> client =
 					UnityThriftMulticast.GetClient<ConnectionConfigRequest.Client, Callback>();
+				if (client == null)
+				{
+					Player.Quit();
+					return 1;
+				}
 				Debug.Log("Joined the hub: " + client.Handler.GetType().Name + " serves the hub's calls at the address of its 'Start Listening' line");
 			}
 
-			// The main thread must not sleep: calls are refused while it is not running.
+			// Unity's frames, on this main thread, until the time is up.
 			Stopwatch running = Stopwatch.StartNew();
 			while (running.Elapsed.TotalSeconds < seconds)
 			{

@@ -42,6 +42,17 @@ namespace Thrift.Unity.Tests
                 Task<bool> answeredNull = Task.Run(() => client.TryGetMulticastConnectionConfig("main", null, true, 7, new List<string>(), null, out result));
                 Assert.True(answeredNull.Wait(5000) && answeredNull.Result);
                 Assert.Null(result);
+
+                // A call that comes while the main thread sleeps waits for its next frame.
+                ManualResetEventSlim asleep = new ManualResetEventSlim();
+                Task sleeping = Task.Run(() => main.Do(() => { asleep.Set(); Thread.Sleep(500); }));
+                asleep.Wait();
+                Assert.True(client.TryGetMulticastConnectionConfig("main", "TYPE", true, 7, new List<string>(), null, out result));
+                sleeping.Wait();
+                // A handler that throws fails the call instead of holding it.
+                Task<bool> failed = Task.Run(() => client.TryGetMulticastConnectionConfig("main", "THROW", true, 7, new List<string>(), null, out result));
+                Assert.True(failed.Wait(5000));
+                Assert.False(failed.Result);
             }
         }
 
@@ -166,6 +177,7 @@ namespace Thrift.Unity.Tests
                     UnityThriftClient.ValidateFunction<ConnectionConfigRequest.Client>("VALID", "TryGetMulticastConnectionConfig", false))));
                 Assert.False(main.Do(() => UnityThriftClient.ValidateFunction<ConnectionConfigRequest.Client>("VALID", "TrySay", false)));
                 Assert.False(main.Do(() => UnityThriftClient.ValidateCentralHub()));
+                Assert.Null(main.Do(() => UnityThriftMulticast.GetClient<ConnectionConfigRequest.Client, Listener>()));
             }
         }
 

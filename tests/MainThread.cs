@@ -124,6 +124,8 @@ namespace Thrift.Unity.Tests
         public override ConnectionConfig GetMulticastConnectionConfig(string mainConnectionAddress, string typeName, bool isClient, int processId, List<string> funcList, string customizedAddress)
         {
             CalledOn = Thread.CurrentThread;
+            if (typeName == "THROW")
+                throw new InvalidOperationException("thrown on purpose");
             return typeName == null ? null : new ConnectionConfig(mainConnectionAddress + "/" + typeName, TransportType.Socket, ProtocolType.JSON, ServerType.Threaded, ServerPriority.High, processId, funcList.Count);
         }
     }

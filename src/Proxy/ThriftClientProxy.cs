@@ -127,7 +127,6 @@ namespace Thrift.Proxy
                 {
                     Debug.LogException(exception);
                 }
-                Debug.LogException(exception);
                 throw exception;
             }
         }
@@ -210,8 +209,16 @@ namespace Thrift.Proxy
             {
                 if (!_remote_function_list.Initialized)
                 {
-                    List<string> result =
-                        _function_list_query_function.Invoke(_instance, _emptyArgs) as List<string>;
+                    List<string> result;
+                    try
+                    {
+                        result = _function_list_query_function.Invoke(_instance, _emptyArgs) as List<string>;
+                    }
+                    catch (TargetInvocationException exception) when (exception.InnerException != null)
+                    {
+                        // Reflection wraps what the query throws; the catches below take it unwrapped.
+                        throw exception.InnerException;
+                    }
 
                     string log = "";
                     // The ping and list-query functions keep their names; every other function is

@@ -31,6 +31,7 @@ namespace Thrift.Proxy
 
         readonly Type _clientType;
         Dictionary<string, bool> _isOneWayCallDict;
+        object oneWayCallLock = new object();
 
         object multithreadLock = new object();
 
@@ -68,7 +69,7 @@ namespace Thrift.Proxy
 
         private bool unity_thread_running()
         {
-            return _unity_main_thread != null && _unity_main_thread.ThreadState == ThreadState.Running;
+            return _unity_main_thread != null && _unity_main_thread.IsAlive;
         }
 
         /// <summary>
@@ -77,23 +78,27 @@ namespace Thrift.Proxy
         /// </summary>
         private bool is_one_way_call(string _methodName)
         {
-            if (_isOneWayCallDict == null)
+            // Network threads ask at once; the lock keeps the cache whole.
+            lock (oneWayCallLock)
             {
-                _isOneWayCallDict = new Dictionary<string, bool>();
+                if (_isOneWayCallDict == null)
+                {
+                    _isOneWayCallDict = new Dictionary<string, bool>();
+                }
+
+                if (_isOneWayCallDict.ContainsKey(_methodName))
+                {
+                    return _isOneWayCallDict[_methodName];
+                }
+
+                MethodInfo pMethod = _clientType.GetMethod("send_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo cMethod = _clientType.GetMethod("recv_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
+
+                bool result = (pMethod != null) && (cMethod == null);
+
+                _isOneWayCallDict.Add(_methodName, result);
+                return result;
             }
-
-            if (_isOneWayCallDict.ContainsKey(_methodName))
-            {
-                return _isOneWayCallDict[_methodName];
-            }
-
-            MethodInfo pMethod = _clientType.GetMethod("send_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
-            MethodInfo cMethod = _clientType.GetMethod("recv_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
-
-            bool result = (pMethod != null) && (cMethod == null);
-
-            _isOneWayCallDict.Add(_methodName, result);
-            return result;
         }
 
         private bool is_heart_beat(string _methodName)
@@ -187,6 +192,7 @@ namespace Thrift.Proxy
                     lock (_behaviour.messageLock)
                     {
                         _behaviour.outputMessage = null;
+                        _behaviour.outputException = null;
                         _behaviour.inputMessage = msg;
 
                         // Wait releases messageLock so Serve can run; the loop handles spurious
@@ -199,6 +205,10 @@ namespace Thrift.Proxy
                         if (_behaviour.stop)
                         {
                             throw new TTransportException(TTransportException.ExceptionType.Interrupted);
+                        }
+                        if (_behaviour.outputException != null)
+                        {
+                            throw _behaviour.outputException;
                         }
                         return _behaviour.outputMessage;
                     }

@@ -23,6 +23,7 @@ namespace Thrift.Proxy
         public object messageLock = new object();
         public CallMsg inputMessage;
         public object outputMessage;
+        public Exception outputException;
         public object onewaymessageLock = new object();
         public Dictionary<string, Queue<CallMsg>> onewayMessages;
 
@@ -86,10 +87,17 @@ namespace Thrift.Proxy
                 {
                     if (inputMessage != null)
                     {
-                        outputMessage = DirectCall(inputMessage);
+                        try
+                        {
+                            outputMessage = DirectCall(inputMessage);
+                        }
+                        catch (Exception e)
+                        {
+                            outputException = e;
+                        }
                         inputMessage = null;
-                        // Wakes the network thread blocked in Invoke; if DirectCall throws,
-                        // inputMessage stays set and the call runs again next Serve.
+                        // Wakes the network thread blocked in Invoke, which throws what DirectCall
+                        // threw.
                         Monitor.Pulse(messageLock);
                     }
                 }

@@ -60,8 +60,7 @@ namespace Thrift.Transport
         }
 
         /// <summary>
-        /// Reads synchronously unless Peek left a read pending: a thread blocked in a read stays
-        /// Running, which the main thread must be while its own server answers it.
+        /// Reads synchronously unless Peek left a read pending.
         /// </summary>
         public override int Read(byte[] buf, int off, int len)
         {

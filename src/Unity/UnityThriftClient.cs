@@ -303,10 +303,9 @@ namespace Thrift.Unity
 
 		internal static bool ValidateFunction<T>(string address,string function_name, bool createDefaultClientIfNecessary = true) where T : ClientProxy
 		{
-			// The default client is created at the type's configured address, which may differ
-			// from the address checked below.
+			// The client is created at the address checked below.
 			if(createDefaultClientIfNecessary)
-				Get<T>();
+				Get<T>(address);
 
 			if(_clientBehaviours != null && _clientBehaviours.ContainsKey(address))
 			{
@@ -468,6 +467,9 @@ namespace Thrift.Unity
 		private void OnDestroy()
 		{
 			Type t = this.clientType.Type;
+			// The connection goes with its owner.
+			if(transport != null)
+				CloseTmpConnection(transport);
 			if(_clients != null && _clients.ContainsKey(address))
 			{
 				_clients.Remove(address);

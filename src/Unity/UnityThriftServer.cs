@@ -38,7 +38,7 @@ namespace Thrift.Unity
 		
 		/// <summary>
 		/// Wraps an optional user event handler and adds idle-timeout tracking for each connection.
-		/// The callbacks run on server threads, and timerList is a plain List shared between them.
+		/// The callbacks run on server threads, and timerList is locked where they add or remove.
 		/// </summary>
 		private class TimerHandler : TServerEventHandler
 		{
@@ -67,7 +67,8 @@ namespace Thrift.Unity
 				if(additionalEventHandler != null)
 					additional = additionalEventHandler.createContext(input,output);
 				ServerTimer timer = new ServerTimer(Stopwatch.GetTimestamp(),additional);
-				timerList.Add(timer);
+				lock(timerList)
+					timerList.Add(timer);
 				
 				return timer;
 			}
@@ -78,7 +79,8 @@ namespace Thrift.Unity
 				
 				if(additionalEventHandler != null)
 					additionalEventHandler.deleteContext(timer.additionalContext,input,output);
-				timerList.Remove(timer);
+				lock(timerList)
+					timerList.Remove(timer);
 			}
 			
 			public void routineContext(object serverContext)

@@ -86,7 +86,12 @@ namespace Thrift.Unity.Multicast
             // The client side asks for settings with isClient false because it hosts a handler
             // server for the callbacks.
             var config = GetMulticastConfig(UnityThriftBase.GetAddress(typeof(C)), typeof(H), false);
-            // Throws if no settings came back, since config is used without a null check.
+            // Without settings there is no callback server to start, so there is no client either.
+            if (config == null)
+            {
+                Debug.LogError("Create Multicast Client side Server failed: no connection configuration for Handler[" + typeof(H) + "]");
+                return null;
+            }
             client.Handler = UnityThriftServer.Get(typeof(H), config.Address, config.ServerPriority,
                 config.ServerType, config.TransportType, config.ProtocolType, config.ServerTimeout, config.ClientTimeout) as H;
             Debug.Log("Create Multicast Client side Server: Client[" + typeof(C) + "], Handler[" + typeof(H) + "]");
