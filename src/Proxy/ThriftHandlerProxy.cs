@@ -58,7 +58,7 @@ namespace Thrift.Proxy
                 _behaviour = obj.AddComponent<UnityHandlerProxyBehaviour>();
 
                 _instance = instance as HandlerProxy;
-                _behaviour.Initiailize(_instance, serverPriority);
+                _behaviour.Initialize(_instance, serverPriority);
             }
         }
 

@@ -33,7 +33,7 @@ namespace Thrift.Proxy
         [HideInInspector]
         public ServerPriority priority;
 
-        public void Initiailize(HandlerProxy instance, ServerPriority _priority = ServerPriority.Normal)
+        public void Initialize(HandlerProxy instance, ServerPriority _priority = ServerPriority.Normal)
         {
             _instance = instance;
             priority = _priority;
