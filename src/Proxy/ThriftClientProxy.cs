@@ -223,17 +223,17 @@ namespace Thrift.Proxy
                     string log = "";
                     // The ping and list-query functions keep their names; every other function is
                     // stored as "Try" plus its name to match the caller-side wrappers.
-                    foreach (string _ in result)
+                    foreach (string function in result)
                     {
-                        log += _;
+                        log += function;
                         log += ", ";
-                        if (_.Equals("validate_ping") || _.Equals("validate_function_list"))
+                        if (function.Equals("validate_ping") || function.Equals("validate_function_list"))
                         {
-                            _remote_function_list.AddFunc(_);
+                            _remote_function_list.AddFunc(function);
                         }
                         else
                         {
-                            _remote_function_list.AddFunc("Try" + _);
+                            _remote_function_list.AddFunc("Try" + function);
                         }
                     }
 

@@ -91,10 +91,10 @@ namespace Thrift.Proxy
                     return _isOneWayCallDict[_methodName];
                 }
 
-                MethodInfo pMethod = _clientType.GetMethod("send_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
-                MethodInfo cMethod = _clientType.GetMethod("recv_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo sendMethod = _clientType.GetMethod("send_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo recvMethod = _clientType.GetMethod("recv_" + _methodName, BindingFlags.NonPublic | BindingFlags.Instance);
 
-                bool result = (pMethod != null) && (cMethod == null);
+                bool result = (sendMethod != null) && (recvMethod == null);
 
                 _isOneWayCallDict.Add(_methodName, result);
                 return result;

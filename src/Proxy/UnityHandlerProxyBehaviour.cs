@@ -45,13 +45,13 @@ namespace Thrift.Proxy
 
         public object DirectCall(CallMsg inMsg)
         {
-            MethodInfo M = _instance.GetType().GetMethod(inMsg.methodName, BindingFlags.Instance | BindingFlags.Public);
+            MethodInfo method = _instance.GetType().GetMethod(inMsg.methodName, BindingFlags.Instance | BindingFlags.Public);
             try
             {
-                object result = M.Invoke(_instance, inMsg.args);
+                object result = method.Invoke(_instance, inMsg.args);
                 if (result == null)
                     return null;
-                Type returnType = M.ReturnType;
+                Type returnType = method.ReturnType;
                 // Thrift structs are round-tripped through binary serialization so the caller gets
                 // a separate copy rather than the handler's object.
                 if (returnType != typeof(void) && typeof(TBase).IsAssignableFrom(returnType))
@@ -62,13 +62,13 @@ namespace Thrift.Proxy
                 }
                 return result;
             }
-            catch (Exception E)
+            catch (Exception e)
             {
-                Debug.LogException(E);
+                Debug.LogException(e);
                 // Unwraps reflection's wrapper so callers see the handler's own exception.
-                if ((E is TargetInvocationException) && (E.InnerException != null))
-                    throw E.InnerException;
-                throw E;
+                if ((e is TargetInvocationException) && (e.InnerException != null))
+                    throw e.InnerException;
+                throw e;
             }
         }
 

@@ -426,13 +426,13 @@ namespace Thrift.Unity
 			remote_function_list = new ClientProxyFuncList();
 
 			// create remote client instance, by calling new()
-			ClientProxy r = Activator.CreateInstance(clientType.Type,new object[] {protocol}) as ClientProxy;
+			ClientProxy client = Activator.CreateInstance(clientType.Type,new object[] {protocol}) as ClientProxy;
 
 			
-			proxy = new ThriftClientProxy(r,protocol,this.address,this.remote_function_list);
-			r.SetProxy(proxy);
+			proxy = new ThriftClientProxy(client,protocol,this.address,this.remote_function_list);
+			client.SetProxy(proxy);
 			
-			return r;
+			return client;
 		}
 
 		protected override object initialize()
